@@ -1,5 +1,4 @@
-using DataLayer;
-using DevExpress.XtraReports.UI;
+using Data;
 using log4net;
 using System;
 using System.Data;

@@ -13,9 +13,19 @@ namespace tests
     /// </summary>
     internal static class TestDb
     {
+        // The databases of one run, under the build output; the run before's are removed.
+        private static readonly string Folder = Path.Combine(AppContext.BaseDirectory, "databases");
+
+        static TestDb()
+        {
+            if (Directory.Exists(Folder))
+                Directory.Delete(Folder, true);
+            Directory.CreateDirectory(Folder);
+        }
+
         public static Logic NewLogic()
         {
-            string connectionString = "Data Source=" + Path.Combine(Path.GetTempPath(), "timetrack-" + Guid.NewGuid() + ".db");
+            string connectionString = "Data Source=" + Path.Combine(Folder, Guid.NewGuid() + ".db");
             SqlHelper.ExecuteNonQuery(connectionString, CommandType.Text, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")));
             return new Logic(connectionString);
         }

@@ -187,12 +187,15 @@ namespace time.track.logic
 
                 DateTime exitHour = SharedUtils.CorrectDate(Convert.ToDateTime(dr["exitHour"]), startDayTime, endDayTime);
                 DateTime entryHour = SharedUtils.CorrectDate(Convert.ToDateTime(dr["entryHour"]), startDayTime, endDayTime);
+                DateTime startExitWindow = exitHour.Add(-Convert.ToDateTime(dr["startEntryHour"]).TimeOfDay);
+                DateTime stopExitWindow = exitHour.Add(Convert.ToDateTime(dr["stopEntryHour"]).TimeOfDay);
+                DateTime startEntryWindow = entryHour.Add(-Convert.ToDateTime(dr["startExitHour"]).TimeOfDay);
+                DateTime stopEntryWindow = entryHour.Add(Convert.ToDateTime(dr["stopExitHour"]).TimeOfDay);
                 for (int i = 1; i + 1 < dtMoviments.Rows.Count; i += 2)
                 {
                     DateTime exit = Convert.ToDateTime(dtMoviments.Rows[i]["date"]);
                     DateTime entry = Convert.ToDateTime(dtMoviments.Rows[i + 1]["date"]);
-                    if (exit >= exitHour.Add(-Convert.ToDateTime(dr["startEntryHour"]).TimeOfDay) && exit <= exitHour.Add(Convert.ToDateTime(dr["stopEntryHour"]).TimeOfDay)
-                        && entry >= entryHour.Add(-Convert.ToDateTime(dr["startExitHour"]).TimeOfDay) && entry <= entryHour.Add(Convert.ToDateTime(dr["stopExitHour"]).TimeOfDay))
+                    if (exit >= startExitWindow && exit <= stopExitWindow && entry >= startEntryWindow && entry <= stopEntryWindow)
                     {
                         dtMoviments.Rows[i]["ignoreToBreakTime"] = true;
                         dtMoviments.Rows[i + 1]["ignoreToBreakTime"] = true;

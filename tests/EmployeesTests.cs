@@ -54,6 +54,8 @@ namespace tests
             Assert.Equal(new[] { "first", "second" }, Column(_logic.DbMethods.getEmployeesAbsencesDetails(first + ", " + second, "", Start, End), "comments"));
             Assert.Equal(new[] { "third" }, Column(_logic.DbMethods.getEmployeesAbsencesDetails("", "3", Start, End), "comments"));
             Assert.Equal(new[] { "first", "second", "third" }, Column(_logic.DbMethods.getEmployeesAbsencesDetails("", "", Start, End), "comments"));
+            Assert.Equal(new[] { "third" }, Column(_logic.DbMethods.getEmployeesAbsencesDetails(null, "3", Start, End), "comments"));
+            Assert.Equal(new[] { "first", "second", "third" }, Column(_logic.DbMethods.getEmployeesAbsencesDetails("", null, Start, End), "comments"));
         }
 
         [Fact]

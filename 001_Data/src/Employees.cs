@@ -19,14 +19,12 @@ namespace Data
         {
 
             String whereString = "";
-            // Unlike the WithStates variant, this compares with "" and not IsNullOrEmpty. A null
-            // idEmployees therefore takes this branch.
-            if (idEmployees != "")
+            if (!String.IsNullOrEmpty(idEmployees))
             {
                 idEmployees = SharedUtils.CheckGuidStartAndEndChars(idEmployees);
                 whereString = string.Format("AND e.idEmployees in ({0})", ToSqlInList(idEmployees));
             }
-            else if (number != "")
+            else if (!String.IsNullOrEmpty(number))
             {
                 whereString = string.Format("AND e.number in ({0})", ToSqlInList(number));
             }

@@ -741,7 +741,7 @@ namespace time.track.logic
                                                     if (timeEntryBreak < startDayTime)
                                                     {
                                                         // Time out break on during one day
-                                                        timeEntryBreak = timeOutBreak.AddDays(1);
+                                                        timeEntryBreak = timeEntryBreak.AddDays(1);
                                                     }
 
                                                     if (timeEntryBreak > endDayTime)
@@ -1011,7 +1011,7 @@ namespace time.track.logic
                                                     if (timeEntryBreak < startDayTime)
                                                     {
                                                         // Time out break on during one day
-                                                        timeEntryBreak = timeOutBreak.AddDays(1);
+                                                        timeEntryBreak = timeEntryBreak.AddDays(1);
                                                     }
 
                                                     if (timeEntryBreak > endDayTime)
@@ -1303,7 +1303,7 @@ namespace time.track.logic
                                         exitBreakHour = new DateTime(initTime.Year, initTime.Month, initTime.Day, exitBreakHour.Hour, exitBreakHour.Minute, exitBreakHour.Second);
 
 
-                                        // Breaks that start before the vacation ends are taken off
+                                        // Breaks that end before the vacation ends are taken off
                                         // the vacation span, so break time is not counted as
                                         // vacation.
                                         if (entryBreakHour < endTime)

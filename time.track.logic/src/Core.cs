@@ -125,11 +125,8 @@ namespace time.track.logic
                     TimeSpan defaultLunchHour = new TimeSpan(0, 0, 0);
                     TimeSpan dayAbsenceTime = new TimeSpan(0, 0, 0);
 
-                    DateTime isentoBreak = new DateTime(date.Year, date.Month, date.Day, 00, 00, 00);
-                    // exitLunchTime is reused as a scratch value in the window arithmetic below.
-                    // Here only its date part is kept.
-                    DateTime exitLunchTime = DateTime.Now;
-                    exitLunchTime = exitLunchTime.Date; //Restart time
+                    DateTime minWorkHours = new DateTime(date.Year, date.Month, date.Day, 00, 00, 00);
+                    DateTime isentoBreakTime = DateTime.Now.Date;
                     TimeSpan minWorkTime = new TimeSpan(0, 0, 0);
                     bool hasMoviments = false;
                     DataTable dtMoviments = null;
@@ -145,10 +142,10 @@ namespace time.track.logic
                         idSchedule = dtDefaulTimes.Rows[0]["idSchedules"].ToString();
                         isIsento = Convert.ToBoolean(dtDefaulTimes.Rows[0]["isento"]);
 
-                        isentoBreak = Convert.ToDateTime(dtDefaulTimes.Rows[0]["minWorkHours"]);
+                        minWorkHours = Convert.ToDateTime(dtDefaulTimes.Rows[0]["minWorkHours"]);
                         // Only the time of day in minWorkHours is used. A stored 08:00:00 becomes
                         // 8 h expected.
-                        minWorkTime = TimeSpan.Parse(isentoBreak.ToString("HH:mm:ss"));
+                        minWorkTime = TimeSpan.Parse(minWorkHours.ToString("HH:mm:ss"));
 
                         // Expected hours start at the schedule minimum. They are then reduced by
                         // the Sunday rule, absences, half-day vacations and special weekends.
@@ -172,14 +169,14 @@ namespace time.track.logic
                         // the lunch length deducted later when lunch was not clocked.
                         breakHoursExpected = GetExpectedBreakTimeFromSchedule(dtBreaks, out defaultLunchHour);
                         if (dtDefaulTimes.Rows[0]["isentoBreakTime"].ToString() != "")
-                            exitLunchTime = Convert.ToDateTime(dtDefaulTimes.Rows[0]["isentoBreakTime"]);
+                            isentoBreakTime = Convert.ToDateTime(dtDefaulTimes.Rows[0]["isentoBreakTime"]);
 
                         // For isento schedules, isentoBreakTime replaces the schedule breaks as
                         // both the expected break and the lunch to deduct. When the column is
                         // empty this stays at midnight, which means zero.
                         if (isIsento) //DEDUCT BREAK HOURS IF NECCESSARY
                         {
-                            breakHoursExpected = TimeSpan.Parse(exitLunchTime.ToString("HH:mm:ss"));
+                            breakHoursExpected = TimeSpan.Parse(isentoBreakTime.ToString("HH:mm:ss"));
 
                             defaultLunchHour = breakHoursExpected;
                         }
@@ -197,15 +194,13 @@ namespace time.track.logic
                         // the 10th 06:29:59. Every clocking, absence and break lookup below uses
                         // this window.
                         startDayTime = new DateTime(date.Year, date.Month, date.Day, 00, 00, 00);
-                        exitLunchTime = startDayTime.AddHours(hourForChangeDay.Hour);
-                        startDayTime = exitLunchTime.AddMinutes(hourForChangeDay.Minute);
+                        startDayTime = startDayTime.AddHours(hourForChangeDay.Hour).AddMinutes(hourForChangeDay.Minute);
 
                         if (startPreviousDay)
                         {
                             startDayTime = startDayTime.AddDays(-1);
                         }
-                        exitLunchTime = startDayTime.AddDays(1);
-                        endDayTime = exitLunchTime.AddSeconds(-1);
+                        endDayTime = startDayTime.AddDays(1).AddSeconds(-1);
                     }
                     else
                     {
@@ -214,15 +209,13 @@ namespace time.track.logic
                         hourForChangeDay = VerifyHourToChangeDayWithoutSchedule(idEmployees, date, hourForChangeDay, out startPreviousDay);
 
                         startDayTime = new DateTime(date.Year, date.Month, date.Day, 00, 00, 00);
-                        exitLunchTime = startDayTime.AddHours(hourForChangeDay.Hour);
-                        startDayTime = exitLunchTime.AddMinutes(hourForChangeDay.Minute);
+                        startDayTime = startDayTime.AddHours(hourForChangeDay.Hour).AddMinutes(hourForChangeDay.Minute);
 
                         if (startPreviousDay)
                         {
                             startDayTime = startDayTime.AddDays(-1);
                         }
-                        exitLunchTime = startDayTime.AddDays(1);
-                        endDayTime = exitLunchTime.AddSeconds(-1);
+                        endDayTime = startDayTime.AddDays(1).AddSeconds(-1);
                     }
 
                     Schedules schedule = new Schedules(_logic, idSchedule);
@@ -246,15 +239,13 @@ namespace time.track.logic
                             Boolean previousStartPreviousDay = Convert.ToBoolean(dtDefaulTimesPrevious.Rows[0]["startPreviousDay"]);
                             DateTime previousStartDayTime;
                             previousStartDayTime = new DateTime(previousDate.Year, previousDate.Month, previousDate.Day, 00, 00, 00);
-                            exitLunchTime = previousStartDayTime.AddHours(previousHourForChangeDay.Hour);
-                            previousStartDayTime = exitLunchTime.AddMinutes(previousHourForChangeDay.Minute);
+                            previousStartDayTime = previousStartDayTime.AddHours(previousHourForChangeDay.Hour).AddMinutes(previousHourForChangeDay.Minute);
                             if (previousStartPreviousDay)
                             {
                                 previousStartDayTime = previousStartDayTime.AddDays(-1);
                             }
 
-                            exitLunchTime = previousStartDayTime.AddDays(1);
-                            DateTime previousEndDayTime = exitLunchTime.AddSeconds(-1);
+                            DateTime previousEndDayTime = previousStartDayTime.AddDays(1).AddSeconds(-1);
 
                             if (startDayTime < previousEndDayTime)
                             {
@@ -266,8 +257,7 @@ namespace time.track.logic
                             // length after it is pushed forward.
                             if (idSchedule == "0c4ee874-5dfc-4f9d-8b8f-be71e65fb8af")
                             {
-                                exitLunchTime = startDayTime.AddDays(1);
-                                endDayTime = exitLunchTime.AddSeconds(-1);
+                                endDayTime = startDayTime.AddDays(1).AddSeconds(-1);
                             }
 
                         }
@@ -280,21 +270,17 @@ namespace time.track.logic
 
                         DateTime nextDate = date.AddDays(1);
                         DataTable dtDefaulTimesNext;
-                        if (HasEmployeeSchedule(idEmployees, nextDate, out dtDefaulTimesNext, out hasNotCompanyScheduleAssociationPrevious, out hasCompanyScheduleAssociationPrevious))
+                        if (HasEmployeeSchedule(idEmployees, nextDate, out dtDefaulTimesNext, out _, out _))
                         {
                             DateTime nextHourForChangeDay = Convert.ToDateTime(dtDefaulTimesNext.Rows[0]["hourToChangeDay"]);
                             Boolean nextStartPreviousDay = Convert.ToBoolean(dtDefaulTimesNext.Rows[0]["startPreviousDay"]);
                             DateTime nextStartDayTime;
                             nextStartDayTime = new DateTime(nextDate.Year, nextDate.Month, nextDate.Day, 00, 00, 00);
-                            exitLunchTime = nextStartDayTime.AddHours(nextHourForChangeDay.Hour);
-                            nextStartDayTime = exitLunchTime.AddMinutes(nextHourForChangeDay.Minute);
+                            nextStartDayTime = nextStartDayTime.AddHours(nextHourForChangeDay.Hour).AddMinutes(nextHourForChangeDay.Minute);
                             if (nextStartPreviousDay)
                             {
                                 nextStartDayTime = nextStartDayTime.AddDays(-1);
                             }
-
-                            exitLunchTime = nextStartDayTime.AddDays(1);
-
 
                             if (endDayTime > nextStartDayTime)
                             {

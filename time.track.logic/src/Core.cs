@@ -576,8 +576,7 @@ namespace time.track.logic
                                                 {
                                                     // ADD AUSENCIAS  + MOVIMENTOS
 
-                                                    var workExtraHour = (workHours.Add(absenceTimeVoidWorkHours));
-                                                    extraHours = workExtraHour.Subtract(workHoursPlusAbsences);
+                                                    extraHours = workHours.Add(absenceTimeVoidWorkHours).Subtract(workHoursPlusAbsences);
                                                     //Descontar ausencias de movimentos
 
                                                     if (workHours > extraHours)
@@ -612,8 +611,7 @@ namespace time.track.logic
                                                 {
                                                     // ADD AUSENCIAS  + MOVIMENTOS
 
-                                                    var workExtraHour = (workHours.Add(absenceTimeVoidWorkHours));
-                                                    extraHours = workExtraHour.Subtract(auxWorkedHoursPlusAbsences);
+                                                    extraHours = workHours.Add(absenceTimeVoidWorkHours).Subtract(auxWorkedHoursPlusAbsences);
                                                     if (workHours > extraHours)
                                                     {
                                                         workHours -= extraHours;
@@ -764,13 +762,10 @@ namespace time.track.logic
                                                     // HOURDURATION -> EXITHOUR-> STOPEXITHOUR
 
                                                     var durationTime = Convert.ToDateTime(dtBreaks.Rows[0]["duration"]);
-                                                    var exitHourXX = Convert.ToDateTime(dtBreaks.Rows[0]["exitHour"]);
+                                                    var breakExitHour = Convert.ToDateTime(dtBreaks.Rows[0]["exitHour"]);
                                                     var stopLunchHour = Convert.ToDateTime(dtBreaks.Rows[0]["stopExitHour"]);
 
-                                                    var auxExitDateTimeTime = exitHourXX.AddHours(stopLunchHour.Hour);
-                                                    auxExitDateTimeTime = auxExitDateTimeTime.AddHours(durationTime.Hour);
-                                                    auxExitDateTimeTime = auxExitDateTimeTime.AddMinutes(stopLunchHour.Minute);
-                                                    var auxExitDateTime = auxExitDateTimeTime.AddMinutes(durationTime.Minute);
+                                                    var auxExitDateTime = breakExitHour.AddHours(stopLunchHour.Hour).AddHours(durationTime.Hour).AddMinutes(stopLunchHour.Minute).AddMinutes(durationTime.Minute);
 
                                                     auxExitDateTime = new DateTime(auxOutHour.Year, auxOutHour.Month, auxOutHour.Day, auxExitDateTime.Hour, auxExitDateTime.Minute, auxExitDateTime.Second);
                                                     if (auxExitDateTime < startDayTime)
@@ -794,11 +789,10 @@ namespace time.track.logic
 
                                                     // VERIFY IF ALMOÇO STARTETN HOUR
 
-                                                    var entryHourX = Convert.ToDateTime(dtBreaks.Rows[0]["entryHour"]);
-                                                    var startEntryHourX = Convert.ToDateTime(dtBreaks.Rows[0]["startEntryHour"]);
+                                                    var breakEntryHour = Convert.ToDateTime(dtBreaks.Rows[0]["entryHour"]);
+                                                    var breakStartEntryHour = Convert.ToDateTime(dtBreaks.Rows[0]["startEntryHour"]);
 
-                                                    auxExitDateTimeTime = entryHourX.AddHours(-startEntryHourX.Hour);
-                                                    auxExitDateTime = auxExitDateTimeTime.AddMinutes(-startEntryHourX.Minute);
+                                                    auxExitDateTime = breakEntryHour.AddHours(-breakStartEntryHour.Hour).AddMinutes(-breakStartEntryHour.Minute);
 
                                                     auxExitDateTime = new DateTime(auxEntryHour.Year, auxEntryHour.Month, auxEntryHour.Day, auxExitDateTime.Hour, auxExitDateTime.Minute, auxExitDateTime.Second);
                                                     if (auxExitDateTime < startDayTime)
@@ -866,8 +860,7 @@ namespace time.track.logic
                                                     if ((workHours.Add(absenceTimeVoidWorkHours)) >= workHoursJustifications)
                                                     {
                                                         // ADD AUSENCIAS  + MOVIMENTOS
-                                                        var workExtraHour = workHours.Add(absenceTimeVoidWorkHours);
-                                                        extraHours = workExtraHour.Subtract(workHoursJustifications);
+                                                        extraHours = workHours.Add(absenceTimeVoidWorkHours).Subtract(workHoursJustifications);
                                                         if (workHours > extraHours)
                                                         {
                                                             workHours -= extraHours;
@@ -893,8 +886,7 @@ namespace time.track.logic
                                                     if ((absenceTimeVoidWorkHours.TotalMinutes > 0) && ((workHours.Add(absenceTimeVoidWorkHours)) >= auxWorkedHoursPlusAbsences))
                                                     {
                                                         // ADD AUSENCIAS  + MOVIMENTOS
-                                                        var workExtraHour = (workHours.Add(absenceTimeVoidWorkHours));
-                                                        extraHours = workExtraHour.Subtract(auxWorkedHoursPlusAbsences);
+                                                        extraHours = workHours.Add(absenceTimeVoidWorkHours).Subtract(auxWorkedHoursPlusAbsences);
                                                         if (workHours > extraHours)
                                                         {
                                                             workHours -= extraHours;
@@ -1029,13 +1021,10 @@ namespace time.track.logic
                                                     // HOURDURATION -> EXITHOUR-> STOPEXITHOUR
 
                                                     var durationTime = Convert.ToDateTime(dtBreaks.Rows[0]["duration"]);
-                                                    var exitHourXX = Convert.ToDateTime(dtBreaks.Rows[0]["exitHour"]);
+                                                    var breakExitHour = Convert.ToDateTime(dtBreaks.Rows[0]["exitHour"]);
                                                     var stopLunchHour = Convert.ToDateTime(dtBreaks.Rows[0]["stopExitHour"]);
 
-                                                    var auxExitDateTimeTime = exitHourXX.AddHours(stopLunchHour.Hour);
-                                                    auxExitDateTimeTime = auxExitDateTimeTime.AddHours(durationTime.Hour);
-                                                    auxExitDateTimeTime = auxExitDateTimeTime.AddMinutes(stopLunchHour.Minute);
-                                                    var auxExitDateTime = auxExitDateTimeTime.AddMinutes(durationTime.Minute);
+                                                    var auxExitDateTime = breakExitHour.AddHours(stopLunchHour.Hour).AddHours(durationTime.Hour).AddMinutes(stopLunchHour.Minute).AddMinutes(durationTime.Minute);
 
                                                     auxExitDateTime = new DateTime(auxOutHour.Year, auxOutHour.Month, auxOutHour.Day, auxExitDateTime.Hour, auxExitDateTime.Minute, auxExitDateTime.Second);
                                                     if (auxExitDateTime < startDayTime)
@@ -1059,11 +1048,10 @@ namespace time.track.logic
 
                                                     // VERIFY IF ALMOÇO STARTETN HOUR
 
-                                                    var entryHourX = Convert.ToDateTime(dtBreaks.Rows[0]["entryHour"]);
-                                                    var startEntryHourX = Convert.ToDateTime(dtBreaks.Rows[0]["startEntryHour"]);
+                                                    var breakEntryHour = Convert.ToDateTime(dtBreaks.Rows[0]["entryHour"]);
+                                                    var breakStartEntryHour = Convert.ToDateTime(dtBreaks.Rows[0]["startEntryHour"]);
 
-                                                    auxExitDateTimeTime = entryHourX.AddHours(-startEntryHourX.Hour);
-                                                    auxExitDateTime = auxExitDateTimeTime.AddMinutes(-startEntryHourX.Minute);
+                                                    auxExitDateTime = breakEntryHour.AddHours(-breakStartEntryHour.Hour).AddMinutes(-breakStartEntryHour.Minute);
 
                                                     auxExitDateTime = new DateTime(auxEntryHour.Year, auxEntryHour.Month, auxEntryHour.Day, auxExitDateTime.Hour, auxExitDateTime.Minute, auxExitDateTime.Second);
                                                     if (auxExitDateTime < startDayTime)
@@ -1125,8 +1113,7 @@ namespace time.track.logic
                                                     if ((workHours.Add(absenceTimeVoidWorkHours)) >= workHoursJustifications)
                                                     {
                                                         // ADD AUSENCIAS  + MOVIMENTOS
-                                                        var workExtraHour = workHours.Add(absenceTimeVoidWorkHours);
-                                                        extraHours = workExtraHour.Subtract(workHoursJustifications);
+                                                        extraHours = workHours.Add(absenceTimeVoidWorkHours).Subtract(workHoursJustifications);
                                                         if (workHours > extraHours)
                                                         {
                                                             workHours -= extraHours;
@@ -1152,8 +1139,7 @@ namespace time.track.logic
                                                     if ((absenceTimeVoidWorkHours.TotalMinutes > 0) && ((workHours.Add(absenceTimeVoidWorkHours)) >= auxWorkedHoursPlusAbsences))
                                                     {
                                                         // ADD AUSENCIAS  + MOVIMENTOS
-                                                        var workExtraHour = (workHours.Add(absenceTimeVoidWorkHours));
-                                                        extraHours = workExtraHour.Subtract(auxWorkedHoursPlusAbsences);
+                                                        extraHours = workHours.Add(absenceTimeVoidWorkHours).Subtract(auxWorkedHoursPlusAbsences);
                                                         if (workHours > extraHours)
                                                         {
                                                             workHours -= extraHours;

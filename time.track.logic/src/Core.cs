@@ -80,7 +80,7 @@ namespace time.track.logic
 
                 // Lateness placeholder. Only its time part is used later, and it is zero when the
                 // employee is not late.
-                DateTime dtLate = new DateTime(1900, 1, 1, 00, 00, 00);
+                DateTime dtLate = SharedUtils.GetMinimunDate();
                 // This reason is saved when no branch below sets another one.
                 string reason = "787b6557-0ebc-4309-9545-93c15d26323a"; //null reason
                 TimeSpan workHours = new TimeSpan();
@@ -151,7 +151,7 @@ namespace time.track.logic
                         // the Sunday rule, absences, half-day vacations and special weekends.
                         workHoursMinusLunchHour = minWorkTime;
                         //Verify if is on SUNDAY
-                        if (_logic.Parameters.ExtraHoursSundayFullTime && (int)date.DayOfWeek == (int)DayOfWeek.Sunday)
+                        if (_logic.Parameters.ExtraHoursSundayFullTime && date.DayOfWeek == DayOfWeek.Sunday)
                         {
                             workHoursMinusLunchHour = new TimeSpan(0, 0, 0);
                         }

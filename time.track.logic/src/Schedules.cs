@@ -187,7 +187,7 @@ namespace time.track.logic {
                 IdSchedules = DrSchedule["idSchedules"].ToString();
                 // This fixed id marks the placeholder "no schedule" record. A row with it counts
                 // as empty even though it was found.
-                IsEmpty = IdSchedules == "0c4ee874-5dfc-4f9d-8b8f-be71e65fb8af" ? true : false;
+                IsEmpty = IdSchedules == "0c4ee874-5dfc-4f9d-8b8f-be71e65fb8af";
                 Name = IsEmpty ? Resx.WithoutSchedule : DrSchedule["name"].ToString();
                 MinWorkHours = SharedUtils.GetDateTime(DrSchedule["minWorkHours"]);
                 EntryHour = SharedUtils.GetDateTime(DrSchedule["entryHour"]);

@@ -68,7 +68,7 @@ namespace time.track.logic {
                 Vacations v = (Vacations)vacations[i];
                 if(date >= v.StartDate && date <= v.EndDate) {
                     // halfDay is true whenever NumberDays is not exactly 1, including 0.
-                    halfDay = v.NumberDays == 1 ? false : true;
+                    halfDay = v.NumberDays != 1;
                     stayVac = true;
                     approved = v.Approved;
                     if(all) {

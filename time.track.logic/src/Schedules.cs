@@ -107,13 +107,11 @@ namespace time.track.logic {
 
             InitialiseClassVariables();
 
-            if(_logic.Core.HasEmployeeSchedule(idEmployee, date, out DataTable SchedulesList, out bool ChangedSchedule,
-                    out bool SchoolSchedule)) {
-                DtSchedule = SchedulesList;
-                // The out values shadow the properties by name, so "this." is needed to assign the
-                // properties.
-                this.ChangedSchedule = ChangedSchedule;
-                this.SchoolSchedule = SchoolSchedule;
+            if(_logic.Core.HasEmployeeSchedule(idEmployee, date, out DataTable schedulesList, out bool changedSchedule,
+                    out bool schoolSchedule)) {
+                DtSchedule = schedulesList;
+                ChangedSchedule = changedSchedule;
+                SchoolSchedule = schoolSchedule;
                 EmployeeHasSchedule = true;
 
                 // Only the first row is used when several are returned.
@@ -134,24 +132,24 @@ namespace time.track.logic {
             }
 
             foreach(DataRow dr in dt.Rows) {
-                string IdBreaks = dr["idBreaks"].ToString();
-                DateTime Duration = Convert.ToDateTime(dr["duration"]);
+                string idBreaks = dr["idBreaks"].ToString();
+                DateTime duration = Convert.ToDateTime(dr["duration"]);
                 // Break exit and entry times are anchored into the day window first, so that the
                 // tolerance offsets below land on the right date.
-                DateTime ExitHour = SharedUtils.CorrectDate(Convert.ToDateTime(dr["exitHour"]), startOfDay, endOfDay);
+                DateTime exitHour = SharedUtils.CorrectDate(Convert.ToDateTime(dr["exitHour"]), startOfDay, endOfDay);
                 // The entry tolerances are measured from the break's exit hour, and the exit
                 // tolerances from its entry hour. Only the time part of each tolerance column is
                 // used. For example, exit 12:00 with startEntryHour 00:15 gives 11:45.
-                DateTime StartEntryHour = ExitHour.Add(-Convert.ToDateTime(dr["startEntryHour"]).TimeOfDay);
-                DateTime StopEntryHour = ExitHour.Add(Convert.ToDateTime(dr["stopEntryHour"]).TimeOfDay);
-                DateTime EntryHour = SharedUtils.CorrectDate(Convert.ToDateTime(dr["entryHour"]), startOfDay, endOfDay);
-                DateTime StartExitHour = EntryHour.Add(-Convert.ToDateTime(dr["startExitHour"]).TimeOfDay);
-                DateTime StopExitHour = EntryHour.Add(Convert.ToDateTime(dr["stopExitHour"]).TimeOfDay);
-                bool CountToRemoveLunchHour = SharedUtils.GetBool(dr["countToRemoveLunchHour"], false);
-                bool ProccessTimeAndMovs = SharedUtils.GetBool(dr["proccessTimeAndMovs"], false);
+                DateTime startEntryHour = exitHour.Add(-Convert.ToDateTime(dr["startEntryHour"]).TimeOfDay);
+                DateTime stopEntryHour = exitHour.Add(Convert.ToDateTime(dr["stopEntryHour"]).TimeOfDay);
+                DateTime entryHour = SharedUtils.CorrectDate(Convert.ToDateTime(dr["entryHour"]), startOfDay, endOfDay);
+                DateTime startExitHour = entryHour.Add(-Convert.ToDateTime(dr["startExitHour"]).TimeOfDay);
+                DateTime stopExitHour = entryHour.Add(Convert.ToDateTime(dr["stopExitHour"]).TimeOfDay);
+                bool countToRemoveLunchHour = SharedUtils.GetBool(dr["countToRemoveLunchHour"], false);
+                bool proccessTimeAndMovs = SharedUtils.GetBool(dr["proccessTimeAndMovs"], false);
 
-                BreaksList.Add(new Breaks(IdBreaks, Duration, ExitHour, EntryHour, StartExitHour, StopExitHour,
-                    StartEntryHour, StopEntryHour, CountToRemoveLunchHour, ProccessTimeAndMovs));
+                BreaksList.Add(new Breaks(idBreaks, duration, exitHour, entryHour, startExitHour, stopExitHour,
+                    startEntryHour, stopEntryHour, countToRemoveLunchHour, proccessTimeAndMovs));
             }
         }
 

@@ -312,7 +312,7 @@ namespace Data
                 whereString += String.Format(" AND e.idDepartment = '{0}' ", EscapeSqlLiteral(idDepartment));
             }
 
-            string whereStateString = "";
+            string queryString = "";
             // Each state builds a complete, separate query, not just a filter, so a change to the
             // selected columns must be made in every case. Case 7 returns the same columns as the
             // others, so callers can treat all states alike. Any state outside 0 to 8 leaves the
@@ -326,7 +326,7 @@ namespace Data
                 // checked here.
                 case 0:
                     //Todas
-                    whereStateString = String.Format("SET dateformat ymd " +
+                    queryString = String.Format("SET dateformat ymd " +
                     "SELECT e.idEmployees, e.name, e.number, a.idAbsences, a.startDate, a.endDate, a.numberDays, a.comments, a.approved, a.approvedBySuperior, a.hours, a.minutes," +
                     "r.name as reasonName, r.backColor, r.textColor, r.countAbsenteeism, r.discountFromExpectedHours, (SELECT COUNT(*) FROM AbsencesJustification aj WHERE aj.idAbsences = a.idAbsences) as totalJustifications, " +
                     "a.deletedAt, r.idReasons, a.justify " +
@@ -345,7 +345,7 @@ namespace Data
                     break;
                 case 1:
                     //Aprovados
-                    whereStateString = String.Format("SET dateformat ymd " +
+                    queryString = String.Format("SET dateformat ymd " +
                     "SELECT e.idEmployees, e.name, e.number, a.idAbsences, a.startDate, a.endDate, a.numberDays, a.comments, a.approved, a.approvedBySuperior, a.hours, a.minutes," +
                     "r.name as reasonName, r.backColor, r.textColor, r.countAbsenteeism, r.discountFromExpectedHours, (SELECT COUNT(*) FROM AbsencesJustification aj WHERE aj.idAbsences = a.idAbsences) as totalJustifications, " +
                     "a.deletedAt, r.idReasons, a.justify " +
@@ -359,7 +359,7 @@ namespace Data
                     break;
                 case 2:
                     //Pendentes
-                    whereStateString = String.Format("SET dateformat ymd " +
+                    queryString = String.Format("SET dateformat ymd " +
                     "SELECT e.idEmployees, e.name, e.number, a.idAbsences, a.startDate, a.endDate, a.numberDays, a.comments, a.approved, a.approvedBySuperior, a.hours, a.minutes," +
                     "r.name as reasonName, r.backColor, r.textColor, r.countAbsenteeism, r.discountFromExpectedHours, (SELECT COUNT(*) FROM AbsencesJustification aj WHERE aj.idAbsences = a.idAbsences) as totalJustifications, " +
                     "a.deletedAt, r.idReasons, a.justify " +
@@ -373,7 +373,7 @@ namespace Data
                     break;
                 case 3:
                     //Aguardam Aprovacao
-                    whereStateString = String.Format("SET dateformat ymd " +
+                    queryString = String.Format("SET dateformat ymd " +
                     "SELECT e.idEmployees, e.name, e.number, a.idAbsences, a.startDate, a.endDate, a.numberDays, a.comments, a.approved, a.approvedBySuperior, a.hours, a.minutes," +
                     "r.name as reasonName, r.backColor, r.textColor, r.countAbsenteeism, r.discountFromExpectedHours, (SELECT COUNT(*) FROM AbsencesJustification aj WHERE aj.idAbsences = a.idAbsences) as totalJustifications, " +
                     "a.deletedAt, r.idReasons, a.justify " +
@@ -389,7 +389,7 @@ namespace Data
                 // special reason ids are left out of this state.
                 case 4:
                     //Reprovados
-                    whereStateString = String.Format("SET dateformat ymd " +
+                    queryString = String.Format("SET dateformat ymd " +
                     "SELECT e.idEmployees, e.name, e.number, a.idAbsences, a.startDate, a.endDate, a.numberDays, a.comments, a.approved, a.approvedBySuperior, a.hours, a.minutes," +
                     "r.name as reasonName, r.backColor, r.textColor, r.countAbsenteeism, r.discountFromExpectedHours, (SELECT COUNT(*) FROM AbsencesJustification aj WHERE aj.idAbsences = a.idAbsences) as totalJustifications, " +
                     "a.deletedAt, r.idReasons, a.justify " +
@@ -407,7 +407,7 @@ namespace Data
                 // 4, because the two conditions overlap.
                 case 5:
                     //Eliminados
-                    whereStateString = String.Format("SET dateformat ymd " +
+                    queryString = String.Format("SET dateformat ymd " +
                     "SELECT e.idEmployees, e.name, e.number, a.idAbsences, a.startDate, a.endDate, a.numberDays, a.comments, a.approved, a.approvedBySuperior, a.hours, a.minutes," +
                     "r.name as reasonName, r.backColor, r.textColor, r.countAbsenteeism, r.discountFromExpectedHours, (SELECT COUNT(*) FROM AbsencesJustification aj WHERE aj.idAbsences = a.idAbsences) as totalJustifications, " +
                     "a.deletedAt, r.idReasons, a.justify " +
@@ -423,7 +423,7 @@ namespace Data
                 // been updated. Untouched absences with those ids are shown by state 8 instead.
                 case 6:
                     //Pendentes por Colaborador
-                    whereStateString = String.Format("SET dateformat ymd " +
+                    queryString = String.Format("SET dateformat ymd " +
                     "SELECT e.idEmployees, e.name, e.number, a.idAbsences, a.startDate, a.endDate, a.numberDays, a.comments, a.approved, a.approvedBySuperior, a.hours, a.minutes," +
                     "r.name as reasonName, r.backColor, r.textColor, r.countAbsenteeism, r.discountFromExpectedHours, (SELECT COUNT(*) FROM AbsencesJustification aj WHERE aj.idAbsences = a.idAbsences) as totalJustifications, " +
                     "a.deletedAt, r.idReasons, a.justify " +
@@ -442,7 +442,7 @@ namespace Data
                 // each of them.
                 case 7:
                     //Aprovados e Pendentes
-                    whereStateString = String.Format(@"SET dateformat ymd
+                    queryString = String.Format(@"SET dateformat ymd
 
                     SELECT e.idEmployees, e.name, e.number, a.idAbsences, a.startDate, a.endDate, a.numberDays, a.comments, a.approved, a.approvedBySuperior, a.hours, a.minutes,
                     r.name as reasonName, r.backColor, r.textColor, r.countAbsenteeism, r.discountFromExpectedHours, (SELECT COUNT(*) FROM AbsencesJustification aj WHERE aj.idAbsences = a.idAbsences) as totalJustifications, 
@@ -498,7 +498,7 @@ namespace Data
                 // covers pending absences with those reasons that have not been updated yet.
                 case 8:
                     //Aguardando RH
-                    whereStateString = String.Format("SET dateformat ymd " +
+                    queryString = String.Format("SET dateformat ymd " +
                     "SELECT e.idEmployees, e.name, e.number, a.idAbsences, a.startDate, a.endDate, a.numberDays, a.comments, a.approved, a.approvedBySuperior, a.hours, a.minutes," +
                     "r.name as reasonName, r.backColor, r.textColor, r.countAbsenteeism, r.discountFromExpectedHours, (SELECT COUNT(*) FROM AbsencesJustification aj WHERE aj.idAbsences = a.idAbsences) as totalJustifications, " +
                     "a.deletedAt, r.idReasons, a.justify " +
@@ -515,7 +515,7 @@ namespace Data
                     break;
             }
             
-            DataSet ds = GetFromDB(whereStateString);
+            DataSet ds = GetFromDB(queryString);
 
             if (ds != null)
             {
@@ -523,7 +523,7 @@ namespace Data
                     return ds.Tables[0];
             }
 
-            Shared.Log.Info(whereStateString);
+            Shared.Log.Info(queryString);
             return null;
         }
 
